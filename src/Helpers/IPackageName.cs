@@ -1,0 +1,11 @@
+namespace FenneLin.Helpers
+{
+    /// <summary>
+    /// Platform-supplied package name, resolved through DependencyService.
+    /// </summary>
+    public interface IPackageName
+    {
+        
+        string PackageName { get; }
+    }
+}

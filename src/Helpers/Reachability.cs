@@ -1,0 +1,13 @@
+using Xamarin.Forms;
+
+
+namespace FenneLin.Helpers
+{
+    class Reachability
+    {
+        public Reachability()
+        {
+            
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace FenneLin.Models
+{
+    public class PorductosCantidad
+    {
+        public Productos Producto { get; set; }
+        public int Cantidad { get; set; }
+    }
+}
