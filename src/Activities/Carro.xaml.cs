@@ -88,7 +88,7 @@ namespace FenneLin.Activities
         }
         async void Clean(object sender, EventArgs e)
         {
-            UserDataGlobal.ProductosCarrito = new List<Productos>();
+            UserDataGlobal.ProductosCarrito = new List<Models.Productos>();
             LvItems.ItemsSource = null;
             // The emptied cart is written to the persisted properties, so a restart does not bring
             // the old items back.
@@ -135,7 +135,7 @@ namespace FenneLin.Activities
 
                             // The cart is emptied only after Order returns, so an exception from
                             // Order leaves the cart as it was.
-                            UserDataGlobal.ProductosCarrito = new List<Productos>();
+                            UserDataGlobal.ProductosCarrito = new List<Models.Productos>();
                             LvItems.ItemsSource = null;
                             Application.Current.Properties["DataCarrito"] = JsonConvert.SerializeObject(UserDataGlobal.ProductosCarrito);
 

@@ -16,8 +16,8 @@ namespace FenneLin.Activities
 		/// The product shown and edited here; it is the same instance the caller passed, so
 		/// quantity changes are visible to the caller and, once added, to the cart list.
 		/// </summary>
-		Productos Productos;
-		public DetalleProducto (Productos Prod)
+		Models.Productos Productos;
+		public DetalleProducto (Models.Productos Prod)
 		{
 			InitializeComponent ();
 			Productos = Prod;
@@ -58,7 +58,7 @@ namespace FenneLin.Activities
 		{
 			if (UserDataGlobal.ProductosCarrito==null)
 			{
-				UserDataGlobal.ProductosCarrito = new System.Collections.Generic.List<Productos>();
+				UserDataGlobal.ProductosCarrito = new System.Collections.Generic.List<Models.Productos>();
 				UserDataGlobal.ProductosCarrito.Add(Productos);
 			}
 			else

@@ -58,9 +58,9 @@ namespace FenneLin.Activities
             // separate Productos instance.
             if (UserDataGlobal.ProductosCarrito == null)
             {
-                UserDataGlobal.ProductosCarrito = new List<Productos>();
+                UserDataGlobal.ProductosCarrito = new List<Models.Productos>();
                 var serializado = JsonConvert.SerializeObject(Productos);
-                var objetodeserializado = JsonConvert.DeserializeObject<Productos>(serializado);
+                var objetodeserializado = JsonConvert.DeserializeObject<Models.Productos>(serializado);
                 UserDataGlobal.ProductosCarrito.Add(objetodeserializado);
             }
             else if (Productos.Cantidad == 0)

@@ -52,6 +52,12 @@ namespace FenneLin.Activities
                 Icon = Device.RuntimePlatform == Device.iOS ? "ic_contact_mail_grey.png" : ""
             });
 
+            Children.Add(new Perfil
+            {
+                Title = "Perfil",
+                Icon = Device.RuntimePlatform == Device.iOS ? "ic_contact_mail_grey.png" : ""
+            });
+
             ToolbarItem icon = new ToolbarItem
             {
                 Icon = "ic_search_white.png",
@@ -217,6 +223,12 @@ namespace FenneLin.Activities
 			Children.Add(new Contacto
 			{
 				Title = "Contacto",
+				Icon = Device.RuntimePlatform == Device.iOS ? "ic_contact_mail_grey.png" : ""
+			});
+
+			Children.Add(new Perfil
+			{
+				Title = "Perfil",
 				Icon = Device.RuntimePlatform == Device.iOS ? "ic_contact_mail_grey.png" : ""
 			});
 		}

@@ -1,5 +1,5 @@
 using FenneLin.DataGlobal;
-using FenneLin.Home;
+using static FenneLin.Activities.Home;
 using FenneLin.Models;
 using Newtonsoft.Json;
 using System;
@@ -22,7 +22,7 @@ namespace FenneLin.Activities
         {
             Application.Current.Properties["DataUser"] = null;
 
-            UserDataGlobal.ProductosCarrito = new System.Collections.Generic.List<Productos>();
+            UserDataGlobal.ProductosCarrito = new System.Collections.Generic.List<Models.Productos>();
             // The cart is stored as JSON of an empty list, not removed, so later reads still find
             // a list to deserialize.
             Application.Current.Properties["DataCarrito"] = JsonConvert.SerializeObject(UserDataGlobal.ProductosCarrito);

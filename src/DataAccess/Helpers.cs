@@ -7,6 +7,9 @@ namespace FenneLin.DataAccess
     {
 
     }
+    public class LanvaniaErrorConexion : System.Exception
+    {
+    }
     public static class Json
     {
         public static string ToJson(this object obj)
