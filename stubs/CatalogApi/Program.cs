@@ -3,6 +3,7 @@
 // JSON file (setting StorePath), so they outlive a restart. Start it with --urls http://127.0.0.1:PORT
 // and point the app at it with http_proxy=http://127.0.0.1:PORT.
 using System.Text.Json;
+using FenneLin.Models;
 
 var builder = WebApplication.CreateBuilder(args);
 builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
@@ -20,8 +21,8 @@ void Save()
     File.WriteAllText(storePath, JsonSerializer.Serialize(store));
 }
 
-IEnumerable<Producto> Matching(string find) => string.IsNullOrEmpty(find)
-    ? Enumerable.Empty<Producto>()
+IEnumerable<Productos> Matching(string find) => string.IsNullOrEmpty(find)
+    ? Enumerable.Empty<Productos>()
     : catalog.Productos.Where(p => p.nombre.Contains(find, StringComparison.OrdinalIgnoreCase));
 
 var api = app.MapGroup("/api/Cyvatix");
@@ -52,56 +53,24 @@ api.MapPost("/Pedido", (AllPedido pedido) =>
 {
     lock (store)
     {
-        pedido.Id = store.Pedidos.Count + 1;
-        store.Pedidos.Add(pedido);
+        var orden = new Orden(store.Pedidos.Count + 1, pedido);
+        store.Pedidos.Add(orden);
         Save();
         var usuario = pedido.Usuario ?? new Usuario();
-        Console.WriteLine($"order #{pedido.Id} from user {usuario.Id} {usuario.Nombres}: " + string.Join("; ",
+        Console.WriteLine($"order #{orden.Id} from user {usuario.Id} {usuario.Nombres}: " + string.Join("; ",
             pedido.Carro.Select(l => $"product {l.IdProducto} x{l.Cantidad} at {l.PrecioIndividual} = {l.PrecioTotal}")));
-        return new Pedido(pedido.Id, usuario.Nombres, usuario.Email, usuario.Cedula, usuario.Celular);
+        return new Pedido { Id = orden.Id, nombreUsuario = usuario.Nombres, Email = usuario.Email, Cedula = usuario.Cedula, Celular = usuario.Celular };
     }
 });
 
 app.Run();
 
-record Categoria(long Id, string Nombre);
+record Catalog(List<Categorias> Categorias, List<Productos> Productos);
 
-record Producto(long Id, long? IdCategoria, string nombre, string Imagen, string CodigoSap, double Precio);
-
-record Catalog(List<Categoria> Categorias, List<Producto> Productos);
-
-record Pedido(long Id, string nombreUsuario, string Email, string Cedula, string Celular);
-
-class Usuario
-{
-    public long Id { get; set; }
-    public string Nombres { get; set; }
-    public string Cedula { get; set; }
-    public string Email { get; set; }
-    public string Celular { get; set; }
-    public DateTime FechaRegistro { get; set; }
-    public DateTime FechaModificacion { get; set; }
-    public string CyvatixData { get; set; }
-}
-
-class ProductosPedido
-{
-    public long IdPedido { get; set; }
-    public long IdProducto { get; set; }
-    public int? Cantidad { get; set; }
-    public double PrecioTotal { get; set; }
-    public double PrecioIndividual { get; set; }
-}
-
-class AllPedido
-{
-    public long Id { get; set; }
-    public Usuario Usuario { get; set; }
-    public List<ProductosPedido> Carro { get; set; } = new();
-}
+record Orden(long Id, AllPedido Pedido);
 
 class Store
 {
     public List<Usuario> Usuarios { get; set; } = new();
-    public List<AllPedido> Pedidos { get; set; } = new();
+    public List<Orden> Pedidos { get; set; } = new();
 }
