@@ -171,7 +171,7 @@ namespace FenneLin.Tests
             {
                 StartCatalog();
             }
-            while (Screen.Contains("Sin Conexión a internet"))
+            for (int i = 0; i < 4 && Screen.Contains("Sin Conexión a internet"); i++)
                 Do("Reintentar");
             Assert.Contains("row 1: Granos", Screen);
         }
