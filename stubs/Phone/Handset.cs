@@ -28,7 +28,7 @@ namespace Phone
             MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, alert) => alerts.Add(alert));
         }
 
-        public Application App { get; private set; }
+        Application App { get; set; }
 
         public string Start()
         {
@@ -142,7 +142,7 @@ namespace Phone
                 case Button button:
                     return "[" + button.Text + "]";
                 case InputView input:
-                    return Name(input) + ": [" + (input as Entry)?.Text + (input as SearchBar)?.Text + "]";
+                    return Name(input) + ": [" + input.Text + "]";
                 case Switch toggle:
                     return Name(toggle) + ": " + (toggle.IsToggled ? "on" : "off");
                 case AnimationView _:
