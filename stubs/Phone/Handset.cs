@@ -107,7 +107,7 @@ namespace Phone
                 text.AppendLine("tabs: " + string.Join(" ", tabs.Children.Select(c => c == tabs.CurrentPage ? "[" + c.Title.Trim() + "]" : c.Title.Trim())));
             foreach (var item in page.ToolbarItems)
                 text.AppendLine("toolbar: " + (item.Text ?? (item.IconImageSource as FileImageSource)?.File));
-            Block((shown.Last() as ContentPage)?.Content, text);
+            Block(Content, text);
             return text.ToString();
         }
 
@@ -126,8 +126,8 @@ namespace Phone
             else if (view is StackLayout stack && stack.Orientation == StackOrientation.Vertical)
                 foreach (var child in stack.Children)
                     Block(child, text);
-            else if (Inline(view).Length > 0)
-                text.AppendLine(Inline(view));
+            else if (Inline(view) is var line && line.Length > 0)
+                text.AppendLine(line);
         }
 
         // One line for a view; a row of views reads as one line, joined where the layout leaves room.
@@ -164,6 +164,9 @@ namespace Phone
             }
         }
 
+        // What the page on top shows.
+        View Content => (shown.Last() as ContentPage)?.Content;
+
         string Name(Element element) => names.TryGetValue(element, out var name) ? name : element.GetType().Name;
 
         IEnumerable<View> Visible(View view)
@@ -178,7 +181,7 @@ namespace Phone
         }
 
         T Find<T>(Func<T, bool> match) where T : View
-            => Visible((shown.Last() as ContentPage)?.Content).OfType<T>().FirstOrDefault(match);
+            => Visible(Content).OfType<T>().FirstOrDefault(match);
 
         bool Act(string line)
         {
@@ -229,7 +232,7 @@ namespace Phone
 
         bool Tap(string target)
         {
-            foreach (var view in Visible((shown.Last() as ContentPage)?.Content))
+            foreach (var view in Visible(Content))
             {
                 if (Name(view) != target && (view as Label)?.Text != target && (view as Button)?.Text != target)
                     continue;
