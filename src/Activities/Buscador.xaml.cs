@@ -81,9 +81,8 @@ namespace FenneLin.Activities {
               }
               else
               {
-                  // Passes the search bar text rather than Find. When a suggestion was tapped, the
-                  // two may differ.
-                  await Navigation.PushAsync(new Productos(Productos, BuscadorItm.Text));
+                  // Titles the results with the text searched: the typed text or the tapped suggestion.
+                  await Navigation.PushAsync(new Productos(Productos, Find));
               }
           }
           else
@@ -104,7 +103,9 @@ namespace FenneLin.Activities {
       if (Conection)
       {
           List<string> Productos = await DataAccess.DataAccess.GetNameProducts(Buscar);
-          LvItems.ItemsSource = Productos;
+          // A lookup that ends after a later one leaves the later text's suggestions in place.
+          if (Buscar == BuscadorItm.Text)
+              LvItems.ItemsSource = Productos;
       }
       else 
       {

@@ -94,6 +94,8 @@ namespace FenneLin.Activities
             // the old items back.
             Application.Current.Properties["DataCarrito"] = JsonConvert.SerializeObject(UserDataGlobal.ProductosCarrito);
             TotalCompra.Text = "Total Pedido: $0";
+            BtnSolicitar.IsVisible = false;
+            BtnClean.IsVisible = false;
             await Application.Current.SavePropertiesAsync();
         }
         async void BtnSolicitar_Clicked(object sender, EventArgs e)
@@ -126,12 +128,23 @@ namespace FenneLin.Activities
                                 });
                             }
                             //Enviar pedido
-                            var not = await DataAccess.DataAccess.Order(new AllPedido()
+                            Pedido not = null;
+                            try
                             {
-                                Carro = carrito,
-                                Usuario = UserDataGlobal.Localusuario,
+                                not = await DataAccess.DataAccess.Order(new AllPedido()
+                                {
+                                    Carro = carrito,
+                                    Usuario = UserDataGlobal.Localusuario,
 
-                            });
+                                });
+                            }
+                            catch (Exception) { }
+                            if (not == null)
+                            {
+                                await DisplayAlert("Atención", "No fue posible enviar el pedido", "Entendido");
+                                BtnSolicitar.IsEnabled = true;
+                                return;
+                            }
 
                             // The cart is emptied only after Order returns, so an exception from
                             // Order leaves the cart as it was.

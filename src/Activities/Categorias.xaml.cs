@@ -81,6 +81,9 @@ namespace FenneLin.Activities
 		//  CATEGORIA SELECTED
 		async void LvItems_ItemSelected(object sender, SelectedItemChangedEventArgs e)
 		{
+			// Resetting the list below clears the selection, which raises this event with no item.
+			if (e.SelectedItem == null)
+				return;
 			await GetProductos(e);
 		}
 

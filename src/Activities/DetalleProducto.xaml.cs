@@ -37,6 +37,11 @@ namespace FenneLin.Activities
 					BtnSolicitar.TextColor = Color.White;
 				}
 			}
+			else
+			{
+				Productos.Cantidad = 1;
+				BtnSolicitar.TextColor = Color.White;
+			}
 			
 			BindingContext = Productos;
 

@@ -45,6 +45,11 @@ namespace FenneLin.Activities
 		async Task EditUser()
 		{
 			var correovalido = new Regex("^[a-zA-Z][\\w\\.-]{2,28}[a-zA-Z0-9]@[a-zA-Z0-9][\\w\\.-]*[a-zA-Z0-9]\\.[a-zA-Z][a-zA-Z\\.]*[a-zA-Z]$");
+			if (!correovalido.IsMatch(EdTxtEmail.Text))
+			{
+				await DisplayAlert("Atención", "Correo inválido", "Entendido");
+				return;
+			}
 
 			// The edits are copied onto the shared user before the connection check, so they stay
 			// in memory even when offline.
@@ -54,7 +59,15 @@ namespace FenneLin.Activities
 
 			if(await DataAccess.DataAccess.CheckForInternetConnection())
 			{
-				await DataAccess.DataAccess.CrearoModificarUsuario(UserDataGlobal.Localusuario);
+				try
+				{
+					await DataAccess.DataAccess.CrearoModificarUsuario(UserDataGlobal.Localusuario);
+				}
+				catch (Exception)
+				{
+					await DisplayAlert("Atención", "No fue posible guardar los cambios", "Entendido");
+					return;
+				}
 
 				// Stored as JSON under "DataUser" and persisted below, so the edits survive a
 				// restart.

@@ -56,8 +56,8 @@ namespace FenneLin.Activities
         }
         protected override bool OnBackButtonPressed()
         {
-            // Returning false lets the platform handle back as usual.
-            return false;
+            // Returning true keeps the user here; the page closes itself once registration succeeds.
+            return true;
         }
         async void BtnRegister_Clicked(object sender, EventArgs e)
         {
@@ -147,7 +147,17 @@ namespace FenneLin.Activities
                     CyvatixData = model + platform + version + " <br>App Version:" + DependencyService.Get<IPackageName>().PackageName
 
                 };
-                var userdata = await DataAccess.DataAccess.CrearoModificarUsuario(scope);
+                Usuario userdata = null;
+                try
+                {
+                    userdata = await DataAccess.DataAccess.CrearoModificarUsuario(scope);
+                }
+                catch (Exception) { }
+                if (userdata == null)
+                {
+                    await DisplayAlert("Atención", "No fue posible completar el registro", "Entendido");
+                    return;
+                }
                 // The user is saved as JSON under "DataUser" so it survives restarts;
                 // SavePropertiesAsync persists it.
                 App.Current.Properties["DataUser"] = JsonConvert.SerializeObject(userdata);

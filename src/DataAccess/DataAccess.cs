@@ -12,7 +12,7 @@ namespace FenneLin.DataAccess
 {
     public class DataAccess
     {
-        public const string ApiUriObtetoProductos = "http://catalog-api.example/api/{0}";
+        public const string ApiUriObtetoProductos = "https://catalog-api.example/api/{0}";
         private static System.Threading.ManualResetEvent evt = new System.Threading.ManualResetEvent(false);
 
         static async Task<T> PostData<T>(string objString, string baseUri)
@@ -196,12 +196,12 @@ namespace FenneLin.DataAccess
 
         public async static Task<List<string>> GetNameProducts(string Find)
         {
-            List<string> lstCategorias = await GetData<List<string>>(string.Format("Cyvatix/NombresProducto?Find={0}", Find));
+            List<string> lstCategorias = await GetData<List<string>>(string.Format("Cyvatix/NombresProducto?Find={0}", WebUtility.UrlEncode(Find)));
             return lstCategorias;
         }
         public async static Task<List<Productos>> GetProductsForName(string Find)
         {
-            List<FenneLin.Models.Productos> lsProducto = await GetData<List<FenneLin.Models.Productos>>(string.Format("Cyvatix/ProductoPorNombre?Find={0}", Find));
+            List<FenneLin.Models.Productos> lsProducto = await GetData<List<FenneLin.Models.Productos>>(string.Format("Cyvatix/ProductoPorNombre?Find={0}", WebUtility.UrlEncode(Find)));
             return lsProducto;
         }
         public async static Task<List<Productos>> GetProductsForCat(long Id)
@@ -234,7 +234,7 @@ namespace FenneLin.DataAccess
         }
         public async static Task<List<Productos>> GetProductsForNameNew(string Find)
         {
-            List<FenneLin.Models.Productos> lsProducto = await GetData<List<FenneLin.Models.Productos>>(string.Format("Cyvatix/ProductoPorNombreNew?Find={0}", Find));
+            List<FenneLin.Models.Productos> lsProducto = await GetData<List<FenneLin.Models.Productos>>(string.Format("Cyvatix/ProductoPorNombreNew?Find={0}", WebUtility.UrlEncode(Find)));
             return lsProducto;
         }
         public async static Task<List<Productos>> GetProductsForCatNew(long Id)

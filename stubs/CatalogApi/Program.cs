@@ -1,13 +1,27 @@
-// Stands in for the shop's web API (http://catalog-api.example/api/Cyvatix/...) that the app calls.
+// Stands in for the shop's web API (https://catalog-api.example/api/Cyvatix/...) that the app calls.
 // The catalog is read from catalog.json at start; the users and orders it receives are kept in a
-// JSON file (setting StorePath), so they outlive a restart. Start it with --urls http://127.0.0.1:PORT
-// and point the app at it with http_proxy=http://127.0.0.1:PORT.
+// JSON file (setting StorePath), so they outlive a restart. It answers as a proxy on 127.0.0.1:Port
+// (setting Port, 5080 unless set): point the app at it with http_proxy and https_proxy. A CONNECT
+// request opens a tunnel to its HTTPS endpoint, which shows a certificate for catalog-api.example;
+// that certificate is made at the first start, kept in ~/.config/FenneLin/catalog-api.pfx and added
+// to this user's trusted roots. Any other request is answered over plain HTTP.
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
 using System.Text.Json;
 using FenneLin.Models;
 
 var builder = WebApplication.CreateBuilder(args);
 builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
 builder.Services.ConfigureHttpJsonOptions(o => o.SerializerOptions.PropertyNamingPolicy = null);
+var certificate = Certificate(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "FenneLin", "catalog-api.pfx"));
+builder.WebHost.ConfigureKestrel(kestrel =>
+{
+    kestrel.Listen(IPAddress.Loopback, 0);
+    kestrel.Listen(IPAddress.Loopback, 0, listen => listen.UseHttps(certificate));
+});
 var app = builder.Build();
 
 var catalog = JsonSerializer.Deserialize<Catalog>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "catalog.json")));
@@ -63,7 +77,63 @@ api.MapPost("/Pedido", (AllPedido pedido) =>
     }
 });
 
-app.Run();
+await app.StartAsync();
+var ports = app.Urls.ToDictionary(url => new Uri(url).Scheme, url => new Uri(url).Port);
+var proxy = new TcpListener(IPAddress.Loopback, int.Parse(app.Configuration["Port"] ?? "5080"));
+proxy.Start();
+_ = Accept();
+await app.WaitForShutdownAsync();
+
+async Task Accept()
+{
+    while (true)
+        _ = Relay(await proxy.AcceptTcpClientAsync(), ports);
+}
+
+static async Task Relay(TcpClient client, Dictionary<string, int> ports)
+{
+    using (client)
+    using (var upstream = new TcpClient())
+    {
+        var stream = client.GetStream();
+        var head = new List<byte>();
+        var one = new byte[1];
+        while (!Encoding.ASCII.GetString(head.ToArray()).EndsWith("\r\n\r\n"))
+        {
+            if (await stream.ReadAsync(one) == 0)
+                return;
+            head.Add(one[0]);
+        }
+        var connect = Encoding.ASCII.GetString(head.ToArray()).StartsWith("CONNECT ");
+        await upstream.ConnectAsync(IPAddress.Loopback, ports[connect ? "https" : "http"]);
+        var server = upstream.GetStream();
+        if (connect)
+            await stream.WriteAsync(Encoding.ASCII.GetBytes("HTTP/1.1 200 Connection established\r\n\r\n"));
+        else
+            await server.WriteAsync(head.ToArray());
+        await Task.WhenAny(stream.CopyToAsync(server), server.CopyToAsync(stream));
+    }
+}
+
+static X509Certificate2 Certificate(string path)
+{
+    if (!File.Exists(path))
+    {
+        using var key = RSA.Create(2048);
+        var request = new CertificateRequest("CN=catalog-api.example", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+        var names = new SubjectAlternativeNameBuilder();
+        names.AddDnsName("catalog-api.example");
+        request.CertificateExtensions.Add(names.Build());
+        using var made = request.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddYears(10));
+        Directory.CreateDirectory(Path.GetDirectoryName(path));
+        File.WriteAllBytes(path, made.Export(X509ContentType.Pfx));
+    }
+    var certificate = X509CertificateLoader.LoadPkcs12FromFile(path, null);
+    using var roots = new X509Store(StoreName.Root, StoreLocation.CurrentUser);
+    roots.Open(OpenFlags.ReadWrite);
+    roots.Add(X509CertificateLoader.LoadCertificate(certificate.RawData));
+    return certificate;
+}
 
 record Catalog(List<Categorias> Categorias, List<Productos> Productos);
 

@@ -30,16 +30,19 @@ namespace Phone
         /// <summary>
         /// Runs the posted callbacks until nothing is queued, no web request is under way and every
         /// running async void method is one that waits for the user (as many as the open alerts).
+        /// A request that the app asks for is reported a moment later from another thread, so the
+        /// state must hold over a short wait.
         /// </summary>
         public void RunUntilIdle(Func<int> waitingForUser, TimeSpan timeout)
         {
+            bool Idle() => WebRequests.UnderWay == 0 && Volatile.Read(ref operations) <= waitingForUser();
             var clock = Stopwatch.StartNew();
             while (clock.Elapsed < timeout)
             {
-                bool idle = WebRequests.UnderWay == 0 && Volatile.Read(ref operations) <= waitingForUser();
+                bool idle = Idle();
                 if (queue.TryTake(out var item, idle ? 30 : 100))
                     item.Callback(item.State);
-                else if (idle)
+                else if (idle && Idle())
                     return;
             }
         }

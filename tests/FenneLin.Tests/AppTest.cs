@@ -12,7 +12,7 @@ namespace FenneLin.Tests
 {
     /// <summary>
     /// Each test drives a new FenneLin.App through the phone stand-in, with a fresh properties file,
-    /// against the catalog stand-in that the app reaches through the http_proxy setting.
+    /// against the catalog stand-in that the app reaches through the http_proxy and https_proxy settings.
     /// </summary>
     public abstract class AppTest : IDisposable
     {
@@ -29,6 +29,7 @@ namespace FenneLin.Tests
         static AppTest()
         {
             Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + Port);
+            Environment.SetEnvironmentVariable("https_proxy", "http://127.0.0.1:" + Port);
             AppDomain.CurrentDomain.ProcessExit += (s, e) => catalog?.Kill();
         }
 
@@ -54,7 +55,7 @@ namespace FenneLin.Tests
         {
             if (catalog != null)
                 return;
-            catalog = Process.Start(new ProcessStartInfo("dotnet", $"CatalogApi.dll --urls http://127.0.0.1:{Port} --StorePath {StorePath}")
+            catalog = Process.Start(new ProcessStartInfo("dotnet", $"CatalogApi.dll --Port {Port} --StorePath {StorePath}")
             {
                 WorkingDirectory = AppContext.BaseDirectory,
                 RedirectStandardOutput = true,
@@ -80,6 +81,21 @@ namespace FenneLin.Tests
             catalog.Kill();
             catalog.WaitForExit();
             catalog = null;
+        }
+
+        /// <summary>Runs the steps while the catalog cannot write its store, so that it answers every post with 500.</summary>
+        protected static void WhileTheCatalogCannotSave(Action steps)
+        {
+            File.Delete(StorePath);
+            Directory.CreateDirectory(StorePath);
+            try
+            {
+                steps();
+            }
+            finally
+            {
+                Directory.Delete(StorePath);
+            }
         }
 
         static int FreePort()

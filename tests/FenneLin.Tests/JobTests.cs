@@ -8,11 +8,15 @@ namespace FenneLin.Tests
         public void SignUpAsksForEveryMissingFieldThenCreatesTheUserAndShowsThePriceNoticeOnce()
         {
             Assert.Contains("== Registro ==", Start());
+            Assert.Contains("== Registro ==", Do("back"));
             Do("tap Iniciar");
             Assert.Contains("- Nombres\n- Email\n- Celular\n- Numero de cedula o documento\n- Acepte los terminos y condiciones", Screen);
             Do("Entendido");
             Do("type EdTxtNombre Ana Perez", "type EdTxtEmail ana.perez@mail.com", "type EdTxtCelular 3001234567",
-                "type EdTxtCedula 1020304050", "toggle SwchTAC", "tap Iniciar");
+                "type EdTxtCedula 1020304050", "toggle SwchTAC");
+            WhileTheCatalogCannotSave(() => Assert.Contains("No fue posible completar el registro", Do("tap Iniciar", "Yes")));
+            Assert.Contains("== Registro ==", Do("Entendido"));
+            Do("tap Iniciar");
             Assert.Contains("Cedula :1020304050", Screen);
             Assert.Contains("Los precios de nuestros productos son de referencia", Do("Yes"));
             Assert.Contains("row 1: Granos", Do("Entendido"));
@@ -63,6 +67,12 @@ namespace FenneLin.Tests
             Assert.Contains("Cantidad : 2", Do("row 1"));
             Do("tap ImgAdd", "tap Agregar al carrito");
             Assert.Equal(3, Assert.Single(StoredCart).Cantidad);
+
+            Store(("DataUser", Stored["DataUser"]), ("PreciosReferencia", "true"), ("DataCarrito", "null"));
+            Start();
+            Assert.Contains("Cantidad : 1", Do("row 1", "row 1"));
+            Do("tap Agregar al carrito");
+            Assert.Equal(1, Assert.Single(StoredCart).Cantidad);
         }
 
         [Fact]
@@ -72,7 +82,7 @@ namespace FenneLin.Tests
             Do("toolbar", "type BuscadorItm JA");
             Assert.Contains("row 1: Lenteja\nrow 2: Jugo de naranja\nrow 3: Jabon de barra\n", Screen);
             Do("row 2");
-            Assert.Contains("== JA ==\nrow 1: Jugo de naranja $5,200\n", Screen);
+            Assert.Contains("== Jugo de naranja ==\nrow 1: Jugo de naranja $5,200\n", Screen);
             Do("back", "search");
             Assert.Contains("== JA ==\nrow 1: Lenteja $2,800\nrow 2: Jugo de naranja $5,200\nrow 3: Jabon de barra $1,500\n", Screen);
             Do("back", "type BuscadorItm zzz", "search");
@@ -116,7 +126,9 @@ namespace FenneLin.Tests
         public void SendingTheOrderReachesTheApiAndEmptiesTheCart()
         {
             StartWithCart((1, "Arroz", 2), (6, "Jabon de barra", 3));
-            Do("tab Carro", "tap Hacer pedido (5)");
+            WhileTheCatalogCannotSave(() => Assert.Contains("No fue posible enviar el pedido", Do("tab Carro", "tap Hacer pedido (5)")));
+            Assert.Equal(2, StoredCart.Count);
+            Do("Entendido", "tap Hacer pedido (5)");
             var number = Screen.Substring(Screen.IndexOf("el #  ") + 6).Split('\n')[0];
             Assert.Contains($"order #{number} from user {StoredUser.Id} Ana Perez: product 1 x2 at 3000 = 6000; product 6 x3 at 1500 = 4500", CatalogOutput);
             Do("Entendido", "tab Carro");
@@ -141,7 +153,9 @@ namespace FenneLin.Tests
             Assert.Contains("Nombre\nAna Perez\nNúmero de Cédula\n1020304050\nEmail\nana.perez@mail.com\nCelular\n3001234567", Screen);
             Do("tap Editar perfil");
             Assert.Contains("EdTxtNombre: [Ana Perez]\nEmail\nEdTxtEmail: [ana.perez@mail.com]\nCelular\nEdTxtCelular: [3001234567]", Screen);
-            Do("type EdTxtEmail ana.nueva@mail.com", "tap Guardar");
+            Do("type EdTxtEmail ana.nueva@mail.com");
+            WhileTheCatalogCannotSave(() => Assert.Contains("No fue posible guardar los cambios", Do("tap Guardar")));
+            Do("Entendido", "tap Guardar");
             Assert.Equal("ana.nueva@mail.com", Api<Models.Usuario>("Cyvatix/GetProfile?IdUser=" + user.Id).Email);
             Assert.Equal("ana.nueva@mail.com", StoredUser.Email);
             Assert.Equal("Ana Perez", StoredUser.Nombres);
