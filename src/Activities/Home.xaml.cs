@@ -131,12 +131,12 @@ namespace FenneLin.Activities
                                 // The profile from the server replaces the local copy, so the
                                 // device details below are written onto the server's version.
                                 DataGlobal.UserDataGlobal.Localusuario = await DataAccess.DataAccess.GetProfile(DataGlobal.UserDataGlobal.Localusuario.Id);
-                                var platform = "Modelo: " + Plugin.DeviceInfo.CrossDeviceInfo.Current.Model; 
-                                var model = " <br>Platforma: " + Plugin.DeviceInfo.CrossDeviceInfo.Current.Platform;
-                                var Version = " <br>Version: " + Plugin.DeviceInfo.CrossDeviceInfo.Current.Version;
+                                var model = "Modelo: " + Plugin.DeviceInfo.CrossDeviceInfo.Current.Model; 
+                                var platform = " <br>Platforma: " + Plugin.DeviceInfo.CrossDeviceInfo.Current.Platform;
+                                var version = " <br>Version: " + Plugin.DeviceInfo.CrossDeviceInfo.Current.Version;
                                 // Fields are joined with <br>, e.g. "Modelo: M <br>Platforma:
                                 // Android <br>Version: V <br>App Version:P".
-                                DataGlobal.UserDataGlobal.Localusuario.CyvatixData = platform + model + Version +" <br>App Version:" + DependencyService.Get<IPackageName>().PackageName;
+                                DataGlobal.UserDataGlobal.Localusuario.CyvatixData = model + platform + version +" <br>App Version:" + DependencyService.Get<IPackageName>().PackageName;
                                 DataGlobal.UserDataGlobal.Localusuario = await DataAccess.DataAccess.CrearoModificarUsuario(DataGlobal.UserDataGlobal.Localusuario);
                                 Application.Current.Properties["DataUser"] = JsonConvert.SerializeObject(DataGlobal.UserDataGlobal.Localusuario);
                                 await Application.Current.SavePropertiesAsync();
@@ -183,10 +183,10 @@ namespace FenneLin.Activities
                 // Only reached for a user with Id 0, so both dates mark the first registration.
                 DataGlobal.UserDataGlobal.Localusuario.FechaRegistro = DateTime.Now;
                 DataGlobal.UserDataGlobal.Localusuario.FechaModificacion = DateTime.Now;
-                var platform = "Modelo: " + Plugin.DeviceInfo.CrossDeviceInfo.Current.Model;
-                var model = " <br>Platforma: " + Plugin.DeviceInfo.CrossDeviceInfo.Current.Platform;
-                var Version = " <br>Version: " + Plugin.DeviceInfo.CrossDeviceInfo.Current.Version;
-                DataGlobal.UserDataGlobal.Localusuario.CyvatixData = platform + model + Version +" <br>App Version:" + DependencyService.Get<IPackageName>().PackageName;
+                var model = "Modelo: " + Plugin.DeviceInfo.CrossDeviceInfo.Current.Model;
+                var platform = " <br>Platforma: " + Plugin.DeviceInfo.CrossDeviceInfo.Current.Platform;
+                var version = " <br>Version: " + Plugin.DeviceInfo.CrossDeviceInfo.Current.Version;
+                DataGlobal.UserDataGlobal.Localusuario.CyvatixData = model + platform + version +" <br>App Version:" + DependencyService.Get<IPackageName>().PackageName;
 
                 // The server's reply, which carries the assigned Id, replaces the local user
                 // before it is saved.
