@@ -63,49 +63,49 @@ namespace FenneLin.Activities
         {
             // Every check runs so the alert lists all missing fields at once; any failure clears
             // this flag.
-            bool scope = true;
+            bool isValid = true;
             string Message = string.Empty;
         
             if (String.IsNullOrEmpty(this.EdTxtNombre.Text))
             {
                 Message += "- Nombres\n";
-                scope = false;
+                isValid = false;
             }
 
             if (String.IsNullOrEmpty(this.EdTxtEmail.Text))
             {
                 Message += "- Email\n";
-                scope = false;
+                isValid = false;
             }
             else if (!Regex.IsMatch(this.EdTxtEmail.Text, @"^[a-zA-Z][\w\.-]{2,28}[a-zA-Z0-9]@[a-zA-Z0-9][\w\.-]*[a-zA-Z0-9]\.[a-zA-Z][a-zA-Z\.]*[a-zA-Z]$"))
             {
                 Message += "- Correo inválido \n";
-                scope = false;
+                isValid = false;
             }
             if (String.IsNullOrEmpty(this.EdTxtCelular.Text))
             {
                 Message += "- Celular\n";
-                scope = false;
+                isValid = false;
             }
             else if (this.EdTxtCelular.Text.Length < 10)
             {
                 Message += "- Numero de Celular Invalido\n";
-                scope = false;
+                isValid = false;
             }
             
 
             if (String.IsNullOrEmpty(this.EdTxtCedula.Text))
             {
                 Message += "- Numero de cedula o documento\n";
-                scope = false;
+                isValid = false;
             }
             if (!this.SwchTAC.IsToggled)
             {
                 Message += "- Acepte los terminos y condiciones\n";
-                scope = false;
+                isValid = false;
             }
 
-            if (scope)
+            if (isValid)
             {
 
                 string userinfo = "Estos son tus datos\nNombres :" + this.EdTxtNombre.Text +"\n" + "Email :" + EdTxtEmail.Text +"\n"+ "Celular :" + EdTxtCelular.Text + "\n" +
@@ -136,7 +136,7 @@ namespace FenneLin.Activities
                 var platform = " <br>Platforma: " + CrossDeviceInfo.Current.Platform;
                 var version = " <br>Version: " + CrossDeviceInfo.Current.Version;
 
-                Usuario scope = new Usuario()
+                Usuario usuario = new Usuario()
                 {
                     Cedula = this.EdTxtCedula.Text,
                     Celular = this.EdTxtCelular.Text,
@@ -150,7 +150,7 @@ namespace FenneLin.Activities
                 Usuario userdata = null;
                 try
                 {
-                    userdata = await DataAccess.DataAccess.CrearoModificarUsuario(scope);
+                    userdata = await DataAccess.DataAccess.CrearoModificarUsuario(usuario);
                 }
                 catch (Exception) { }
                 if (userdata == null)
