@@ -113,12 +113,11 @@ namespace FenneLin.Activities
                 {
                     List<ProductosPedido> carrito = new List<ProductosPedido>();
 
-                    var carrito2 = UserDataGlobal.ProductosCarrito;
-                    if (carrito2 != null)
+                    if (UserDataGlobal.ProductosCarrito != null)
                     {
-                        if (carrito2.Count > 0)
+                        if (UserDataGlobal.ProductosCarrito.Count > 0)
                         {
-                            foreach (var item in carrito2)
+                            foreach (var item in UserDataGlobal.ProductosCarrito)
                             {
                                 carrito.Add(new ProductosPedido {
                                     Cantidad = item.Cantidad, 
@@ -128,10 +127,10 @@ namespace FenneLin.Activities
                                 });
                             }
                             //Enviar pedido
-                            Pedido not = null;
+                            Pedido confirmation = null;
                             try
                             {
-                                not = await DataAccess.DataAccess.Order(new AllPedido()
+                                confirmation = await DataAccess.DataAccess.Order(new AllPedido()
                                 {
                                     Carro = carrito,
                                     Usuario = UserDataGlobal.Localusuario,
@@ -139,7 +138,7 @@ namespace FenneLin.Activities
                                 });
                             }
                             catch (Exception) { }
-                            if (not == null)
+                            if (confirmation == null)
                             {
                                 await DisplayAlert("Atención", "No fue posible enviar el pedido", "Entendido");
                                 BtnSolicitar.IsEnabled = true;
@@ -173,7 +172,7 @@ namespace FenneLin.Activities
 
                             // The alert stays up until the user dismisses it, so the loader shows
                             // for that whole time.
-                            await DisplayAlert("Tu pedido ya está en Cyvatix", "Nuestro call center se pondrá en contacto  para informarte el valor de tu pedido, condiciones y fecha de entrega o si prefieres comunícate al 5550100 en Bogotá o al 018000000000 en el resto del país. Tu número de pedido es el #  " + not.Id, "Entendido");
+                            await DisplayAlert("Tu pedido ya está en Cyvatix", "Nuestro call center se pondrá en contacto  para informarte el valor de tu pedido, condiciones y fecha de entrega o si prefieres comunícate al 5550100 en Bogotá o al 018000000000 en el resto del país. Tu número de pedido es el #  " + confirmation.Id, "Entendido");
 
                             Device.BeginInvokeOnMainThread(() =>
                             {
