@@ -48,9 +48,9 @@ namespace FenneLin.Activities
 
 			BtnSolicitar.Clicked += BtnSolicitar_Clicked;
 
-			var addTap = new TapGestureRecognizer();
-			TxtCerrar.GestureRecognizers.Add(addTap);
-			addTap.Tapped += async (s, e) =>
+			var closeTap = new TapGestureRecognizer();
+			TxtCerrar.GestureRecognizers.Add(closeTap);
+			closeTap.Tapped += async (s, e) =>
 			{
 				try {
 					await Navigation.PopModalAsync();

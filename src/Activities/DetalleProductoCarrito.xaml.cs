@@ -23,9 +23,9 @@ namespace FenneLin.Activities
 
             BtnSolicitar.Clicked += BtnSolicitar_Clicked;
             BtnSolicitar.TextColor = Color.White;
-            var tapGestureRecognizer2 = new TapGestureRecognizer();
-            TxtCerrar.GestureRecognizers.Add(tapGestureRecognizer2);
-            tapGestureRecognizer2.Tapped += async (s, e) => {
+            var closeTap = new TapGestureRecognizer();
+            TxtCerrar.GestureRecognizers.Add(closeTap);
+            closeTap.Tapped += async (s, e) => {
                 try
                 {
                     await Navigation.PopModalAsync();
@@ -73,8 +73,8 @@ namespace FenneLin.Activities
             {
                 // Assumes the item is already in the cart; if no Id matches, FirstOrDefault
                 // returns null and the next line throws.
-                var list = UserDataGlobal.ProductosCarrito.Where(p => p.Id == Productos.Id).FirstOrDefault();
-                list.Cantidad = Productos.Cantidad;
+                var prod = UserDataGlobal.ProductosCarrito.Where(p => p.Id == Productos.Id).FirstOrDefault();
+                prod.Cantidad = Productos.Cantidad;
             }
 
             // The whole cart is stored as one JSON string under "DataCarrito", replacing the
