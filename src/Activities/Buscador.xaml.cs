@@ -58,8 +58,7 @@ namespace FenneLin.Activities {
       }
       private async Task GetProductos(string Find)
       {
-          var Conection = await DataAccess.DataAccess.CheckForInternetConnection();
-          if (Conection)
+          if (await DataAccess.DataAccess.CheckForInternetConnection())
           {
               List<Models.Productos> Productos = await DataAccess.DataAccess.GetProductsForNameNew(Find);
               Device.BeginInvokeOnMainThread(() =>
@@ -99,8 +98,7 @@ namespace FenneLin.Activities {
       await this.FindProduct(e.NewTextValue);
     }
     private async Task FindProduct(string Buscar) {
-      var Conection = await DataAccess.DataAccess.CheckForInternetConnection();
-      if (Conection)
+      if (await DataAccess.DataAccess.CheckForInternetConnection())
       {
           List<string> Productos = await DataAccess.DataAccess.GetNameProducts(Buscar);
           // A lookup that ends after a later one leaves the later text's suggestions in place.

@@ -42,8 +42,7 @@ namespace FenneLin.Activities
 
                     // The JSON round trip copies each cart item into a ProductoCarroComplete, so
                     // PrecioTotal can be set for display without changing the stored cart item.
-                    string ProductoToSerialized = JsonConvert.SerializeObject(UserDataGlobal.ProductosCarrito[i]);
-                    Productos.Add(JsonConvert.DeserializeObject<ProductoCarroComplete>(ProductoToSerialized));
+                    Productos.Add(JsonConvert.DeserializeObject<ProductoCarroComplete>(JsonConvert.SerializeObject(UserDataGlobal.ProductosCarrito[i])));
                     // Productos[i] matches cart index i only while every earlier item was added;
                     // if one conversion throws, later indexes shift and this line prices the wrong
                     // item or throws, which the empty catch swallows.
@@ -108,8 +107,7 @@ namespace FenneLin.Activities
         async Task PayRequest()
         {
             
-                var internet = await DataAccess.DataAccess.CheckForInternetConnection();
-                if (internet)
+                if (await DataAccess.DataAccess.CheckForInternetConnection())
                 {
                     List<ProductosPedido> carrito = new List<ProductosPedido>();
 
@@ -155,7 +153,7 @@ namespace FenneLin.Activities
                             // kept as a field so it can be put back after the alert.
                             Device.BeginInvokeOnMainThread(() =>
                             {
-                                var loaderAnimation = new AnimationView()
+                                Content = new AnimationView()
                                 {
                                     Animation = "simple_loader.json",
                                     VerticalOptions = LayoutOptions.FillAndExpand,
@@ -165,7 +163,6 @@ namespace FenneLin.Activities
                                     BackgroundColor = Color.White
 
                                 };
-                                Content = loaderAnimation;
                             });
                             await Application.Current.SavePropertiesAsync();
 
@@ -204,8 +201,7 @@ namespace FenneLin.Activities
         {
             if (e.SelectedItem != null)
             {
-                DetalleProductoCarrito Detalles = new DetalleProductoCarrito((ProductoCarroComplete)e.SelectedItem);
-                await this.Navigation.PushModalAsync(Detalles);
+                await this.Navigation.PushModalAsync(new DetalleProductoCarrito((ProductoCarroComplete)e.SelectedItem));
             }
         }
     }

@@ -59,9 +59,7 @@ namespace FenneLin.Activities
             if (UserDataGlobal.ProductosCarrito == null)
             {
                 UserDataGlobal.ProductosCarrito = new List<Models.Productos>();
-                var serializado = JsonConvert.SerializeObject(Productos);
-                var objetodeserializado = JsonConvert.DeserializeObject<Models.Productos>(serializado);
-                UserDataGlobal.ProductosCarrito.Add(objetodeserializado);
+                UserDataGlobal.ProductosCarrito.Add(JsonConvert.DeserializeObject<Models.Productos>(JsonConvert.SerializeObject(Productos)));
             }
             else if (Productos.Cantidad == 0)
             {

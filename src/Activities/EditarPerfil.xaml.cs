@@ -72,7 +72,6 @@ namespace FenneLin.Activities
 				// Stored as JSON under "DataUser" and persisted below, so the edits survive a
 				// restart.
 				Application.Current.Properties["DataUser"] = JsonConvert.SerializeObject(UserDataGlobal.Localusuario);
-				UserDataGlobal.Localusuario = UserDataGlobal.Localusuario;
 
 				await Application.Current.SavePropertiesAsync();
 
@@ -98,10 +97,9 @@ namespace FenneLin.Activities
         protected override void OnAppearing()
 		{
 			base.OnAppearing();
-			var usuario = UserDataGlobal.Localusuario;
 			// The fields bind to the shared user, so they show its current values each time the
 			// page appears.
-			BindingContext = usuario;
+			BindingContext = UserDataGlobal.Localusuario;
 
 		}
 	}

@@ -46,8 +46,7 @@ namespace FenneLin.Activities
 
             // The binding context is re-read on every appearance, so details changed in the
             // profile editor show once this page is back on top.
-            var userData = UserDataGlobal.Localusuario;
-            BindingContext = userData;
+            BindingContext = UserDataGlobal.Localusuario;
         }
     }
 }

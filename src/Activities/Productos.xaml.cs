@@ -44,8 +44,7 @@ namespace FenneLin.Activities
             // second push.
             if (e.SelectedItem == null)
                 return;
-            var p = new DetalleProducto((Models.Productos)e.SelectedItem);
-            await Navigation.PushModalAsync(p);
+            await Navigation.PushModalAsync(new DetalleProducto((Models.Productos)e.SelectedItem));
             ((ListView)sender).SelectedItem = null;
         }
 

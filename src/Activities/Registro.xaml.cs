@@ -128,8 +128,7 @@ namespace FenneLin.Activities
         /// </summary>
         async Task RegisterUser()
         {
-            bool isConnected = await DataAccess.DataAccess.CheckForInternetConnection();
-            if (isConnected)
+            if (await DataAccess.DataAccess.CheckForInternetConnection())
             {
 
                 var model = "Modelo: " + CrossDeviceInfo.Current.Model; 

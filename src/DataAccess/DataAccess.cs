@@ -185,67 +185,55 @@ namespace FenneLin.DataAccess
         #region ClaseConexion
         public async static Task<List<FenneLin.Models.Categorias>> GetCategorias()
         {
-            List<FenneLin.Models.Categorias> lstcategorias = await GetData<List<FenneLin.Models.Categorias>>("Cyvatix/Categorias");
-            return lstcategorias;
+            return await GetData<List<FenneLin.Models.Categorias>>("Cyvatix/Categorias");
         }
         public async static Task<Categorias> GetProductos()
         {
-            Categorias objCategorias = await GetData<Categorias>("Cyvatix/Productos");
-            return objCategorias;
+            return await GetData<Categorias>("Cyvatix/Productos");
         }
 
         public async static Task<List<string>> GetNameProducts(string Find)
         {
-            List<string> lstCategorias = await GetData<List<string>>(string.Format("Cyvatix/NombresProducto?Find={0}", WebUtility.UrlEncode(Find)));
-            return lstCategorias;
+            return await GetData<List<string>>(string.Format("Cyvatix/NombresProducto?Find={0}", WebUtility.UrlEncode(Find)));
         }
         public async static Task<List<Productos>> GetProductsForName(string Find)
         {
-            List<FenneLin.Models.Productos> lsProducto = await GetData<List<FenneLin.Models.Productos>>(string.Format("Cyvatix/ProductoPorNombre?Find={0}", WebUtility.UrlEncode(Find)));
-            return lsProducto;
+            return await GetData<List<FenneLin.Models.Productos>>(string.Format("Cyvatix/ProductoPorNombre?Find={0}", WebUtility.UrlEncode(Find)));
         }
         public async static Task<List<Productos>> GetProductsForCat(long Id)
         {
-            List<FenneLin.Models.Productos> lsProducto = await GetData<List<FenneLin.Models.Productos>>(string.Format("Cyvatix/ProductosCategoria?Id={0}", Id));
-            return lsProducto;
+            return await GetData<List<FenneLin.Models.Productos>>(string.Format("Cyvatix/ProductosCategoria?Id={0}", Id));
         }
 
         public async static Task<Pedido> Order(AllPedido Pedido)
         {
 
-            Pedido Confirmation = await PostData<Pedido>(Pedido.ToJson(), "Cyvatix/Pedido");
-            return Confirmation;
+            return await PostData<Pedido>(Pedido.ToJson(), "Cyvatix/Pedido");
 
         }
         public async static Task<Usuario> CrearoModificarUsuario(Usuario Usuario)
         {
-            Usuario user = await PostData<Usuario>(Usuario.ToJson(), "Cyvatix/RegisterOrCreateuser");
-            return user;
+            return await PostData<Usuario>(Usuario.ToJson(), "Cyvatix/RegisterOrCreateuser");
         }
         public async static Task<Usuario> GetProfile(long IdUser)
         {
-            Usuario user = await GetData<Usuario>(string.Format("Cyvatix/GetProfile?IdUser={0}",IdUser));
-            return user;
+            return await GetData<Usuario>(string.Format("Cyvatix/GetProfile?IdUser={0}",IdUser));
         }
         public async static Task<Categorias> GetProductosNew()
         {
-            Categorias objCategorias = await GetData<Categorias>("Cyvatix/ProductosConPrecio");
-            return objCategorias;
+            return await GetData<Categorias>("Cyvatix/ProductosConPrecio");
         }
         public async static Task<List<Productos>> GetProductsForNameNew(string Find)
         {
-            List<FenneLin.Models.Productos> lsProducto = await GetData<List<FenneLin.Models.Productos>>(string.Format("Cyvatix/ProductoPorNombreNew?Find={0}", WebUtility.UrlEncode(Find)));
-            return lsProducto;
+            return await GetData<List<FenneLin.Models.Productos>>(string.Format("Cyvatix/ProductoPorNombreNew?Find={0}", WebUtility.UrlEncode(Find)));
         }
         public async static Task<List<Productos>> GetProductsForCatNew(long Id)
         {
-            List<FenneLin.Models.Productos> lsProducto = await GetData<List<FenneLin.Models.Productos>>(string.Format("Cyvatix/ProductosCategoriaNew?Id={0}", Id));
-            return lsProducto;
+            return await GetData<List<FenneLin.Models.Productos>>(string.Format("Cyvatix/ProductosCategoriaNew?Id={0}", Id));
         }
         public async static Task<double> PrecioProducto(float IdProduct)
         {
-            double precioproducto = await GetData<double>(string.Format("Cyvatix/GetPriceProductId?IdProduct={0}", IdProduct));
-            return precioproducto;
+            return await GetData<double>(string.Format("Cyvatix/GetPriceProductId?IdProduct={0}", IdProduct));
         }
 
 
