@@ -77,7 +77,7 @@ namespace FenneLin.Activities
 					{
 						// Updates the existing cart entry in place instead of adding a second
 						// entry with the same Id.
-						UserDataGlobal.ProductosCarrito.Where(p => p.Id == Productos.Id).FirstOrDefault().Cantidad=Productos.Cantidad;
+						busqueda.Cantidad=Productos.Cantidad;
 					}
 					else
 					{
